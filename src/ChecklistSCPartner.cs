@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Odbc;
+using System.Globalization;
 using System.Windows.Forms;
 using System.Xml;
 using Config = Microsoft.Win32.Registry;
@@ -18,6 +19,7 @@ unsafe internal partial class ChecklistItem
     short TimeVal;
     bool Editable;
     bool DateUseTime;
+    bool Besvart;
     List<string> MenuItems;
     List<ChecklistItem> SubItems;
 
@@ -65,6 +67,98 @@ unsafe internal partial class ChecklistItem
             }
             n = n.NextSibling;
         }
+    }
+
+    /// <summary>
+    /// Sets the answer from its text by TypeCode; a Header takes none. Numbers and dates are read
+    /// in the invariant culture.
+    /// </summary>
+    void SetAnswerValue(string s)
+    {
+        short tid;
+        switch (TypeCode)
+        {
+            case 0:
+                return;
+            case 6:
+                NumVal = double.Parse(s, CultureInfo.InvariantCulture);
+                break;
+            case 7:
+                DateVal = Module1.lq(DateTime.Parse(s, CultureInfo.InvariantCulture), &tid);
+                TimeVal = tid;
+                break;
+            case 8:
+            case 9:
+            case 10:
+                StatusVal = short.Parse(s);
+                break;
+            default:
+                TextVal = s;
+                break;
+        }
+        Besvart = true;
+    }
+
+    /// <summary>
+    /// The answer as text, or null when there is none.
+    /// </summary>
+    string GetAnswerValue()
+    {
+        if (!Besvart)
+            return null;
+        switch (TypeCode)
+        {
+            case 6:
+                return NumVal.ToString(CultureInfo.InvariantCulture);
+            case 7:
+                DateTime d = DateTime.FromOADate(DateVal).AddMinutes(TimeVal);
+                return d.ToString(DateUseTime ? "yyyy-MM-dd HH:mm" : "yyyy-MM-dd", CultureInfo.InvariantCulture);
+            case 8:
+            case 9:
+            case 10:
+                return StatusVal.ToString();
+            default:
+                return TextVal;
+        }
+    }
+
+    /// <summary>
+    /// Writes the answer as a sjekklistesvar under the checklist (set 0x4FBA), over the one for
+    /// the same question if there is one, then the sub-items' answers. Returns the first nonzero
+    /// result.
+    /// </summary>
+    public short SaveToMelrefen(uint SjekklisteDba)
+    {
+        sjekklistesvar sv;
+        int ret = 0;
+        if (Besvart)
+        {
+            ret = Module1.r_crset(&SjekklisteDba);
+            int finn = ret == 0 ? Module1.r_findfm(0x4FBA) : 1;
+            while (finn == 0 && Module1.r_recread(0x28A1, &sv) == 0 && sv.questionid != QuestionId)
+                finn = Module1.r_findnm(0x4FBA);
+            sv.questionid = QuestionId;
+            sv.status = StatusVal;
+            sv.dato = DateVal;
+            sv.tid = TimeVal;
+            sv.num = NumVal;
+            Module1.ks(TextVal, sv.tekst, 256);
+            if (ret == 0 && finn == 0)
+                ret = Module1.r_recwrite(0x28A1, &sv);
+            else if (ret == 0)
+            {
+                ret = Module1.r_fillnew(0x28A1, &sv);
+                if (ret == 0)
+                    ret = Module1.r_connect(0x4FBA, &SjekklisteDba);
+            }
+        }
+        foreach (ChecklistItem thisItem in SubItems)
+        {
+            if (ret != 0)
+                break;
+            ret = thisItem.SaveToMelrefen(SjekklisteDba);
+        }
+        return (short)ret;
     }
 
     public ChecklistItem()
@@ -228,6 +322,41 @@ unsafe internal class Checklist
     public Checklist()
     {
         Items = new List<ChecklistItem>();
+    }
+    /// <summary>
+    /// Each Question child of the root element becomes an item.
+    /// </summary>
+    public void ReadQuestionsFromXml(string xml)
+    {
+        XmlDocument doc = new XmlDocument();
+        doc.LoadXml(xml);
+        foreach (XmlNode n in doc.DocumentElement.ChildNodes)
+        {
+            if (n.Name == "Question")
+            {
+                ChecklistItem ch = new ChecklistItem();
+                ch.ReadQuestionFromXml((XmlElement)n);
+                Items.Add(ch);
+            }
+        }
+    }
+    /// <summary>
+    /// Each Answer child of the root element goes to the item with its QuestionID; an Answer for
+    /// no known question is skipped.
+    /// </summary>
+    public void ReadAnswersFromXml(string xml)
+    {
+        XmlDocument doc = new XmlDocument();
+        doc.LoadXml(xml);
+        foreach (XmlNode n in doc.DocumentElement.ChildNodes)
+        {
+            if (n.Name == "Answer")
+            {
+                ChecklistItem c = GetItemByQuestionID(GetQuestionIdFromAnswer((XmlElement)n));
+                if (c != null)
+                    c.ReadAnswerFromXml((XmlElement)n);
+            }
+        }
     }
     /// <summary>
     /// Returns null when no item produced an Answer, even though Version was added, so callers must

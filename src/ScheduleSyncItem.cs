@@ -184,6 +184,56 @@ internal partial class ScheduleSyncItem : IDisposable
 			}
 		}
 
+		/// <summary>
+		/// Reads the activity at dba into StartRec, with the job that owns it and the employee of
+		/// its participant.
+		/// </summary>
+		public unsafe int ReadFromMelrefen(uint dba)
+		{
+			*AktivDba = dba;
+			int res = Module1.r_crset(AktivDba);
+			if (res == 0)
+			{
+				res = Module1.r_recread(0x2892, StartRec);
+			}
+			if (res == 0)
+			{
+				EndretFraMelrefen = StartRec->endret != 0;
+				if (Module1.r_findco(20230) == 0)
+				{
+					Module1.r_crget(PunktDba);
+				}
+				Module1.r_crset(AktivDba);
+				if (Module1.r_findco(20401) == 0 && Module1.r_findco(0x4FB0) == 0 && Module1.r_recread(0x2745, medarbeider) == 0)
+				{
+					AnsattNr = medarbeider->ansnr;
+					EksportOk = MedarbErPPCUser(medarbeider);
+				}
+			}
+			return res;
+		}
+
+		private unsafe void SlettAktivitetPost(int* res)
+		{
+			SlettDeltaker(AktivDba, res);
+		}
+
+		/// <summary>
+		/// Deletes the record at *dba and zeroes the address; the result goes into *res.
+		/// </summary>
+		private unsafe void SlettDeltaker(uint* dba, int* res)
+		{
+			*res = Module1.r_crset(dba);
+			if (*res == 0)
+			{
+				*res = Module1.r_disdel();
+			}
+			if (*res == 0)
+			{
+				*dba = 0;
+			}
+		}
+
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 			// Native buffers are freed only on explicit Dispose; there is no finalizer path that

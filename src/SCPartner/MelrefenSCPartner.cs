@@ -196,6 +196,26 @@ namespace SCPartner
         public readonly List<MelrefenOrdreAttachment> Attachments = new List<MelrefenOrdreAttachment>();
         public readonly List<MelrefenOrdreQualityControl> QualityControls = new List<MelrefenOrdreQualityControl>();
         public readonly _HåndholdtRegister HåndholdtRegister = new _HåndholdtRegister();
+
+        /// <summary>
+        /// Copies the job record at op, which is the current record, into this job.
+        /// </summary>
+        public int JobGetData(ordpunkt* op)
+        {
+            uint dba;
+            int ret = Module1.r_crget(&dba);
+            Addr = dba;
+            scid = op->scid;
+            JobType = op->jobtype;
+            JobComplete = op->ferdig != 0;
+            EgenDeltakerListe = op->egendeltakerliste != 0;
+            hovedansnr = op->hovedansnr;
+            Fastpris = op->fastpris;
+            Jobbnr = Module1.sk(op->jobbnr);
+            Beskrivelse = Module1.sk(op->beskrivelse);
+            Kommentar = Module1.sk(op->kommentar);
+            return ret;
+        }
     }
     unsafe internal partial class MelrefenOrdre
     {
@@ -357,6 +377,143 @@ namespace SCPartner
 
             return ret;
         }
+
+        int lesHovedData()
+        {
+            ordre o = new ordre();
+            uint dba = ordredba;
+            int ret = Module1.r_crset(&dba);
+            if (ret == 0)
+                ret = Module1.r_recread(0x283E, &o);
+            if (ret == 0)
+            {
+                ordrenr = o.ordrenr;
+                ordretype = o.ordretype;
+                dato = o.dato;
+                startdato = o.startdato;
+                sluttdato = o.sluttdato;
+                starttid = o.starttid;
+                slutttid = o.slutttid;
+                lagerid = o.lagerid;
+                kontaktvalg = o.kontaktvalg;
+                hovedansnr = o.hovedansnr;
+                saksbehnr = o.saksbehnr;
+                fastpris = o.fastpris;
+                Stikkord = Module1.sk(o.stikkord);
+                Email = Module1.sk(o.epost);
+                jobbeskrivelse = Module1.sk(o.jobbeskrivelse);
+                fakturakommentar = Module1.sk(o.fakturakommentar);
+            }
+            return ret;
+        }
+
+        /// <summary>
+        /// The customer that owns the order (set 0x4F14).
+        /// </summary>
+        int lesKundeData()
+        {
+            kunder k = new kunder();
+            uint dba = ordredba;
+            int ret = Module1.r_crset(&dba);
+            if (ret == 0)
+                ret = Module1.r_findco(0x4F14);
+            if (ret == 0)
+                ret = Module1.r_crget(&dba);
+            if (ret == 0)
+                ret = Module1.r_recread(0x27DF, &k);
+            if (ret == 0)
+            {
+                kundedba = dba;
+                kunde.kundenr = k.kundenr;
+                kunde.Navn = Module1.sk(k.navn);
+                kunde.Adresse = Module1.sk(k.adresse);
+                kunde.Adresse2 = Module1.sk(k.adresse2);
+                kunde.Postnr = Module1.sk(k.postnr);
+                kunde.Poststed = Module1.sk(k.poststed);
+                kunde.telefon = Module1.sk(k.telefon);
+                kunde.mobil = Module1.sk(k.mobil);
+                kunde.Kontakt = Module1.sk(k.kontakt);
+                kunde.Epost = Module1.sk(k.epost);
+            }
+            return ret;
+        }
+
+        /// <summary>
+        /// The order's site address (set 0x4ECE); an order without one takes the customer's.
+        /// </summary>
+        int lesVareadr()
+        {
+            vareadr v;
+            uint dba = ordredba;
+            int ret = Module1.r_crset(&dba);
+            if (ret == 0)
+                ret = Module1.r_findfm(0x4ECE);
+            if (ret == 0)
+                ret = Module1.r_recread(0x2825, &v);
+            SiteIsCustAdress = ret == 1;
+            if (ret == 0)
+            {
+                SiteName = Module1.sk(v.navn);
+                SiteAdress = Module1.sk(v.adresse);
+                SitePostnr = Module1.sk(v.postnr);
+                SitePoststed = Module1.sk(v.poststed);
+            }
+            else if (SiteIsCustAdress)
+            {
+                SiteName = kunde.Navn;
+                SiteAdress = kunde.Adresse;
+                SitePostnr = kunde.Postnr;
+                SitePoststed = kunde.Poststed;
+                ret = 0;
+            }
+            return ret;
+        }
+
+        /// <summary>
+        /// Adds the participants that dba owns in set, after the order's own (set 0x4FAE) when
+        /// OrderFirst is true. Name, e-mail and phone come from each one's employee (set 0x4FB0).
+        /// </summary>
+        int lesDeltakere(uint dba, int set, bool OrderFirst, bool HentSCPdata, ref List<MelrefenOrdreMedarb> Deltakere, ref int hovedansnr)
+        {
+            deltaker d;
+            medarb m;
+            uint daddr;
+            int ret = 0;
+            if (OrderFirst)
+                ret = lesDeltakere(ordredba, 0x4FAE, false, HentSCPdata, ref Deltakere, ref hovedansnr);
+            if (ret == 0)
+                ret = Module1.r_crset(&dba);
+            if (ret == 0)
+                ret = Module1.r_findfm(set);
+            while (ret == 0)
+            {
+                Module1.r_crget(&daddr);
+                ret = Module1.r_recread(0x2893, &d);
+                if (ret != 0)
+                    break;
+                MelrefenOrdreMedarb md = new MelrefenOrdreMedarb();
+                md.addr = daddr;
+                md.ansnr = d.ansnr;
+                md.hovedans = d.hovedans;
+                md.ferdig = d.ferdig;
+                if (HentSCPdata)
+                    md.scid = d.scid;
+                if (d.hovedans != 0)
+                    hovedansnr = d.ansnr;
+                if (Module1.r_findco(0x4FB0) == 0 && Module1.r_recread(0x2745, &m) == 0)
+                {
+                    md.Navn = Module1.sk(m.navn);
+                    md.epost = Module1.sk(m.epost);
+                    md.telefon = Module1.sk(m.telefon);
+                }
+                Deltakere.Add(md);
+                Module1.r_crset(&daddr);
+                ret = Module1.r_findnm(set);
+            }
+            if (ret == 1)
+                ret = 0;
+            return ret;
+        }
     }
     unsafe internal class LogEntry
     {
@@ -392,6 +549,33 @@ namespace SCPartner
         public readonly ArrayList must_resum;
         public readonly Hashtable failedQualityControls;
         public readonly Hashtable failedAttachment;
+
+        public ServerLogger(string logdir, SCPartnerServerConfiguration config)
+        {
+            this.logdir = logdir;
+            log_debug = config.LogDebugMessages;
+            log_info = config.LogInfoMessages;
+            log_error = config.LogErrorMessages;
+            agelimit = config.MaxLogAge;
+            entries = new ArrayList();
+            must_resum = new ArrayList();
+            failedQualityControls = new Hashtable();
+            failedAttachment = new Hashtable();
+        }
+
+        /// <summary>
+        /// On the first call of a day: that day's file name, the folder made, old files deleted.
+        /// </summary>
+        private void CheckFile()
+        {
+            if (filedate == null || (DateTime)filedate != DateTime.Today)
+            {
+                filedate = DateTime.Today;
+                logfile = "SCPartner" + DateTime.Today.ToString("yyyyMMdd") + ".log";
+                Directory.CreateDirectory(logdir);
+                deleteOldLogfiles();
+            }
+        }
 
         /// <summary>
         /// Deletes *.log files whose creation date falls before today minus agelimit days. Example:
@@ -622,6 +806,64 @@ unsafe internal class KundeRenum : IDisposable
         if (cust != null) cust.Dispose();
     }
 
+    public KundeRenum(CSCImpExpNET SCI, int RenumMetode, int start, int add)
+    {
+        this.RenumMetode = RenumMetode;
+        KundenrStart = start;
+        KundenrAdd = add;
+        k = (kunder*)Module1.@new((uint)sizeof(kunder));
+        cust = new CSCCustomer(SCI);
+    }
+
+    /// <summary>
+    /// Renumbers every customer: first each to a temporary negative number, then to its new one.
+    /// </summary>
+    public int Renum()
+    {
+        int ret = RenumAlle(0x27DF, (int*)k, RenumMetode, KundenrStart, KundenrAdd, ref LastKundenr, out TotalCount, (nyttnr, s) =>
+        {
+            logstr = "kundenr " + s;
+            return CustomerChgNum(nyttnr);
+        });
+        Module1.lg(1, "Omnummerert " + RenumCount + " av " + TotalCount + " kunder, " + TmpNumCount + " midlertidige nr", "KundeRenum");
+        return ret;
+    }
+
+    /// <summary>
+    /// Reads every record of type rec into buf, its number first, and hands each record's new
+    /// number to ChgNum: in the order of the old numbers, first -1, -2, ..., then old + add
+    /// (metode 0) or start, start + 1, ... (metode 1). last starts at the highest number in use.
+    /// The first nonzero result stops the run.
+    /// </summary>
+    internal static int RenumAlle(int rec, int* buf, int metode, int start, int add, ref int last, out int antall, Func<int, string, int> ChgNum)
+    {
+        SortedList<int, uint> liste = new SortedList<int, uint>();
+        uint dba;
+        int ret = Module1.r_recfrst(rec);
+        while (ret == 0)
+        {
+            Module1.r_crget(&dba);
+            Module1.r_recread(rec, buf);
+            liste.Add(*buf, dba);
+            last = Math.Max(last, *buf);
+            ret = Module1.r_recnext(rec);
+        }
+        antall = liste.Count;
+        ret = 0;
+        for (int runde = 0; runde < 2; runde++)
+            for (int i = 0; i < liste.Count && ret == 0; i++)
+            {
+                int nyttnr = runde == 0 ? -(i + 1) : metode == 0 ? liste.Keys[i] + add : start + i;
+                dba = liste.Values[i];
+                ret = Module1.r_crset(&dba);
+                if (ret == 0)
+                    ret = Module1.r_recread(rec, buf);
+                if (ret == 0)
+                    ret = ChgNum(nyttnr, liste.Keys[i] + " -> " + nyttnr);
+            }
+        return ret;
+    }
+
     /// <summary>
     /// A negative nyttnr is a temporary number and is counted in TmpNumCount; a positive one is
     /// counted in RenumCount.
@@ -733,6 +975,29 @@ unsafe internal class LeverRenum : IDisposable
     {
         Module1.delete(this.l);
         if (supp != null) supp.Dispose();
+    }
+
+    public LeverRenum(CSCImpExpNET SCI, int RenumMetode, int start, int add)
+    {
+        this.RenumMetode = RenumMetode;
+        LevernrStart = start;
+        LevernrAdd = add;
+        l = (lever*)Module1.@new((uint)sizeof(lever));
+        supp = new CSCSupplier(SCI);
+    }
+
+    /// <summary>
+    /// Renumbers every supplier as KundeRenum.Renum does the customers.
+    /// </summary>
+    public int Renum()
+    {
+        int ret = KundeRenum.RenumAlle(0x27ED, (int*)l, RenumMetode, LevernrStart, LevernrAdd, ref LastLevernr, out TotalCount, (nyttnr, s) =>
+        {
+            logstr = "levernr " + s;
+            return SupplierChgNum(nyttnr);
+        });
+        Module1.lg(1, "Omnummerert " + RenumCount + " av " + TotalCount + " leverandører, " + TmpNumCount + " midlertidige nr", "LeverRenum");
+        return ret;
     }
 
     /// <summary>
