@@ -349,15 +349,11 @@ namespace SCPartner
                 ret = Module1.r_locklist(114, t);
                 if (ret != 0)
                 {
-                    // ordredba still holds the previous address here, because odba is only stored
-                    // further down.
-                    Module1.lg(3, "Klarer ikke etablere read locks", "lesOrdreGenerellInfo, dba = " + ordredba);
+                    Module1.lg(3, "Klarer ikke etablere read locks", "lesOrdreGenerellInfo, dba = " + odba);
                     return -1;
                 }
             }
-            // This captures the address from before the overwrite, so the log line shows the
-            // previous order.
-            uint addr = ordredba;
+            uint addr = odba;
             Module1.lg(0, "", "Les ordredata. DBAddr = " + addr);
             // The readers below take no address parameter, so ordredba must be set before they
             // run.

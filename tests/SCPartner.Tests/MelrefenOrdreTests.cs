@@ -66,7 +66,7 @@ public unsafe class MelrefenOrdreTests
         Assert.Equal("Ansatt 8", j.Deltakere[1].Navn);
         Assert.Equal(48, j.Deltakere[1].scid);
         Assert.Equal(7, j.hovedansnr);
-        Assert.Contains("Les ordredata", Felles.Logg());
+        Assert.Contains("|Les ordredata. DBAddr = " + ordre + "|", Felles.Logg());
     }
 
     [Fact]
