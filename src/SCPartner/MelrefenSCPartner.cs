@@ -615,19 +615,25 @@ namespace SCPartner
             // Appends, and FileShare.ReadWrite lets other processes keep the file open for reading
             // or writing meanwhile.
             fs = new FileStream(logdir + "\\" + logfile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite);
-            this.sw = new StreamWriter(fs);
-            myEnumerator = entries.GetEnumerator();
-            while (myEnumerator.MoveNext())
+            try
             {
-                le = (LogEntry)myEnumerator.Current;
-                sw.Write(ToString(le));
+                this.sw = new StreamWriter(fs);
+                myEnumerator = entries.GetEnumerator();
+                while (myEnumerator.MoveNext())
+                {
+                    le = (LogEntry)myEnumerator.Current;
+                    sw.Write(ToString(le));
+                }
+                sw.Close();
+                // The buffer is cleared only after every entry has been written. If a write throws,
+                // the entries stay for the next flush.
+                entries.Clear();
             }
-            sw.Close();
-            // The buffer is cleared only after every entry has been written. If a write throws,
-            // the entries stay for the next flush.
-            entries.Clear();
-            if (sw != null) sw.Dispose();
-            if (fs != null) fs.Dispose();
+            finally
+            {
+                if (sw != null) sw.Dispose();
+                if (fs != null) fs.Dispose();
+            }
         }
 
         public void LogAdd(ValueType when, int type, String ID, String msg)
@@ -923,7 +929,8 @@ unsafe internal class KundeRenum : IDisposable
             if (FoundDup == false)
             {
                 Module1.lg(3, "Feil ved lagring (duplikat...?)", s);
-                ret = 3;
+                if (ret == 0)
+                    ret = 3;
             }
             else if (nyttnr < 0)
                 TmpNumCount++;
@@ -1052,7 +1059,8 @@ unsafe internal class LeverRenum : IDisposable
             if (FoundDup == false)
             {
                 Module1.lg(3, "Feil ved lagring (duplikat...?)", s);
-                ret = 3;
+                if (ret == 0)
+                    ret = 3;
             }
             else if (nyttnr < 0)
                 TmpNumCount++;

@@ -1,3 +1,6 @@
+using System.Threading;
+using System.Threading.Tasks;
+using MySqlConnector;
 using Xunit;
 
 public unsafe class RenumTests
@@ -47,6 +50,35 @@ public unsafe class RenumTests
             Assert.Equal(0, kr.Renum());
         Assert.Equal("4 5", Numre(0x27DF));
         Assert.Equal("4", Felles.Sql("SELECT CustomerIDExt FROM Customer WHERE CompanyLastname = 'A'"));
+    }
+
+    [Fact]
+    public void Kunde_som_ikke_kan_skrives_om_etter_duplikat_i_SC_gir_feilen_videre()
+    {
+        Felles.NyDatabase();
+        uint dba = Felles.Ny(0x27DF, new kunder { kundenr = 1 });
+        var sci = Felles.SC("INSERT INTO Customer (CustomerIDExt, CompanyLastname) VALUES ('1', 'A');");
+        using (var annen = new MySqlConnection("Server=127.0.0.1;User ID=sc;Password=sc;Database=sc"))
+        using (KundeRenum kr = new KundeRenum(sci, 0, 0, 100))
+        {
+            // Another SC client is adding a customer with the temporary number -1, so the save waits.
+            annen.Open();
+            var tr = annen.BeginTransaction();
+            new MySqlCommand("INSERT INTO Customer (CustomerIDExt, CompanyLastname) VALUES ('-1', 'Annen')", annen, tr).ExecuteNonQuery();
+            Task<int> renum = Task.Run(() =>
+            {
+                uint d = dba;
+                Module1.r_crset(&d);
+                Module1.r_recread(0x27DF, Felles.Peker(kr, "k"));
+                return kr.CustomerChgNum(-1);
+            });
+            for (int i = 0; i < 200 && Felles.Sql("SELECT COUNT(*) FROM information_schema.PROCESSLIST WHERE INFO LIKE 'UPDATE Customer%'") == "0"; i++)
+                Thread.Sleep(50);
+            // The server shuts down meanwhile, so the rewrite after the refused save fails.
+            Module1.d_close();
+            tr.Commit();
+            Assert.Equal(-1, renum.Result);
+        }
     }
 
     [Fact]
