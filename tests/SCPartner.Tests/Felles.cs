@@ -16,6 +16,7 @@ using Xunit;
 unsafe static class Felles
 {
     public static string LogDir;
+    public const string Tilkobling = "Server=127.0.0.1;User ID=sc;Password=sc;Database=sc";
 
     public static void NyDatabase()
     {
@@ -42,7 +43,7 @@ unsafe static class Felles
 
     public static string Sql(string sql)
     {
-        using (var conn = new MySqlConnection("Server=127.0.0.1;User ID=sc;Password=sc;Database=sc"))
+        using (var conn = new MySqlConnection(Tilkobling))
         {
             conn.Open();
             return new MySqlCommand(sql, conn).ExecuteScalar()?.ToString();

@@ -58,7 +58,7 @@ public unsafe class RenumTests
         Felles.NyDatabase();
         uint dba = Felles.Ny(0x27DF, new kunder { kundenr = 1 });
         var sci = Felles.SC("INSERT INTO Customer (CustomerIDExt, CompanyLastname) VALUES ('1', 'A');");
-        using (var annen = new MySqlConnection("Server=127.0.0.1;User ID=sc;Password=sc;Database=sc"))
+        using (var annen = new MySqlConnection(Felles.Tilkobling))
         using (KundeRenum kr = new KundeRenum(sci, 0, 0, 100))
         {
             // Another SC client is adding a customer with the temporary number -1, so the save waits.
