@@ -1,7 +1,4 @@
-#pragma warning disable 108
-
 using System;
-using System.Runtime.InteropServices;
 using SCImpExpNET;
 
 internal partial class ScheduleSyncItem : IDisposable
@@ -59,42 +56,30 @@ internal partial class ScheduleSyncItem : IDisposable
 		/// </summary>
 		public unsafe ScheduleSyncItem()
 		{
-			ordpunktbelast* num = (ordpunktbelast*)Module1.@new(60u);
-			this.StartRec = num;
-			ordpunktbelast* num2 = (ordpunktbelast*)Module1.@new(60u);
-			this.SluttRec = num2;
-			medarb* num3 = (medarb*)Module1.@new(456u);
-			this.medarbeider = num3;
-			Module1.memset(this.StartRec, 0, 60u);
-			Module1.memset(this.SluttRec, 0, 60u);
-			Module1.memset(this.medarbeider, 0, 456u);
-			uint* intPtr = (uint*)Module1.@new(4u);
-			this.AktivDba = intPtr;
-			intPtr = (uint*)Module1.@new(4u);
-			this.DeltakerDba = intPtr;
-			intPtr = (uint*)Module1.@new(4u);
-			this.OldDeltakerDba = intPtr;
-			intPtr = (uint*)Module1.@new(4u);
-			this.PunktDba = intPtr;
-			int* intPtr2 = (int*)this.AktivDba;
-			*intPtr2 = 0;
-			intPtr2 = (int*)this.DeltakerDba;
-			*intPtr2 = 0;
-			intPtr2 = (int*)this.OldDeltakerDba;
-			*intPtr2 = 0;
-			intPtr2 = (int*)this.PunktDba;
-			*intPtr2 = 0;
+			StartRec = (ordpunktbelast*)Module1.@new(60u);
+			SluttRec = (ordpunktbelast*)Module1.@new(60u);
+			medarbeider = (medarb*)Module1.@new(456u);
+			Module1.memset(StartRec, 0, 60u);
+			Module1.memset(SluttRec, 0, 60u);
+			Module1.memset(medarbeider, 0, 456u);
+			AktivDba = (uint*)Module1.@new(4u);
+			DeltakerDba = (uint*)Module1.@new(4u);
+			OldDeltakerDba = (uint*)Module1.@new(4u);
+			PunktDba = (uint*)Module1.@new(4u);
+			*AktivDba = 0;
+			*DeltakerDba = 0;
+			*OldDeltakerDba = 0;
+			*PunktDba = 0;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool NeedExport()
 		{
 			bool flag = false;
 			if (EksportOk)
 			{
-				// Offset 52 holds the schedule id copied in ReadFromSC; zero means the activity
+				// scid holds the schedule id copied in ReadFromSC; zero means the activity
 				// has no id there yet, so it is exported even without a change flag.
-				if (*(int*)((nint)StartRec + 52) == 0 || EndretFraMelrefen)
+				if (StartRec->scid == 0 || EndretFraMelrefen)
 				{
 					flag = true;
 				}
@@ -102,53 +87,47 @@ internal partial class ScheduleSyncItem : IDisposable
 			return flag;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool MedarbErPPCUser(medarb* rm)
 		{
-			// True when bit 2 of the short at offset 258 is clear.
-			return (*(short*)((nint)rm + 258) & 2) == 0;
+			// True when bit 2 of status is clear.
+			return (rm->status & 2) == 0;
 		}
 
-		[return: MarshalAs(UnmanagedType.U1)]
 		public unsafe bool ReadFromSC(CSCSchedule schd)
 		{
-			string OrderNoextJobb = null;
-			string[] array = null;
-			// Description is copied into a 31-byte field starting at offset 17 of the start
-			// record.
-			Module1.ks(schd.Description, (sbyte*)((nint)StartRec + 17), 31);
-			DateTime StartTime = schd.StartTime;
-			*(ushort*)StartRec = Module1.lq(StartTime, (short*)((nint)StartRec + 2));
-			StartTime = schd.EndTime;
-			*(ushort*)SluttRec = Module1.lq(StartTime, (short*)((nint)SluttRec + 4));
-			*(int*)((nint)StartRec + 52) = schd.ScheduleID;
+			string IDExt = null;
+			string[] deler = null;
+			// Description is copied into the 31-byte beskrivelse of the start record.
+			Module1.ks(schd.Description, StartRec->beskrivelse, 31);
+			StartRec->dato = Module1.lq(schd.StartTime, &StartRec->starttid);
+			SluttRec->dato = Module1.lq(schd.EndTime, &SluttRec->slutttid);
+			StartRec->scid = schd.ScheduleID;
 			if (!string.IsNullOrEmpty(schd.ScheduleIDExt))
 			{
-				int* intPtr = (int*)((nint)StartRec + 56);
-				*intPtr = int.Parse(schd.ScheduleIDExt);
+				StartRec->extid = int.Parse(schd.ScheduleIDExt);
 			}
-			schd.GetEmployeeIDExt(ref OrderNoextJobb);
+			schd.GetEmployeeIDExt(ref IDExt);
 			// The employee external id must be numeric; an empty or null value makes this throw.
-			AnsattNr = int.Parse(OrderNoextJobb);
+			AnsattNr = int.Parse(IDExt);
 			SCOrdreErJobb = false;
-			schd.GetAssignmentIDExt(ref OrderNoextJobb);
+			schd.GetAssignmentIDExt(ref IDExt);
 			// A value like "1234;5" means order 1234, point 5; a leading semicolon (index 0) falls
 			// through to the plain-number branch and fails to parse.
-			if (OrderNoextJobb.IndexOf(';') > 0)
+			if (IDExt.IndexOf(';') > 0)
 			{
-				array = OrderNoextJobb.Split(';');
-				OrdreNr = int.Parse(array[0]);
-				if (array.Length == 2)
+				deler = IDExt.Split(';');
+				OrdreNr = int.Parse(deler[0]);
+				if (deler.Length == 2)
 				{
-					PunktNr = array[1];
+					PunktNr = deler[1];
 					// Only an exactly two-part value with a non-empty second part marks the order
 					// as a job.
 					SCOrdreErJobb = !string.IsNullOrEmpty(PunktNr);
 				}
 			}
-			else if (!string.IsNullOrEmpty(OrderNoextJobb))
+			else if (!string.IsNullOrEmpty(IDExt))
 			{
-				OrdreNr = int.Parse(OrderNoextJobb);
+				OrdreNr = int.Parse(IDExt);
 			}
 			return true;
 		}
@@ -156,12 +135,12 @@ internal partial class ScheduleSyncItem : IDisposable
 		public unsafe void SlettAktivitet(int* res)
 		{
 			// Does nothing when an earlier step already failed or no activity record is known.
-			if (*(int*)res == 0 && *(int*)AktivDba != 0)
+			if (*res == 0 && *AktivDba != 0)
 			{
-				*(int*)res = Module1.r_crset(AktivDba);
-				if (*(int*)res == 0)
+				*res = Module1.r_crset(AktivDba);
+				if (*res == 0)
 				{
-					if (*(int*)PunktDba == 0 && Module1.r_findco(20230) == 0)
+					if (*PunktDba == 0 && Module1.r_findco(20230) == 0)
 					{
 						Module1.r_crget(PunktDba);
 						// Finding the owner moves the current record, so the activity is made
@@ -176,7 +155,7 @@ internal partial class ScheduleSyncItem : IDisposable
 					SlettAktivitetPost(res);
 					// The old participant is removed only when it differs from the current one, so
 					// a reassigned activity does not leave its previous participant behind.
-					if (*(int*)res == 0 && *(int*)OldDeltakerDba != 0 && (*(int*)OldDeltakerDba != *(int*)DeltakerDba))
+					if (*res == 0 && *OldDeltakerDba != 0 && *OldDeltakerDba != *DeltakerDba)
 					{
 						SlettDeltaker(OldDeltakerDba, res);
 					}
@@ -234,7 +213,7 @@ internal partial class ScheduleSyncItem : IDisposable
 			}
 		}
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			// Native buffers are freed only on explicit Dispose; there is no finalizer path that
 			// frees them.
