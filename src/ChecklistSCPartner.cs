@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Odbc;
 using System.Globalization;
-using System.Windows.Forms;
 using System.Xml;
-using Config = Microsoft.Win32.Registry;
 
 unsafe internal partial class ChecklistItem
 {
@@ -30,7 +27,7 @@ unsafe internal partial class ChecklistItem
     /// </summary>
     void SetTypeCode()
     {
-        TypeCode = (short)0;
+        TypeCode = 0;
         if (TypeString != null)
         {
             if (TypeString == "Header") TypeCode = 0;
@@ -54,16 +51,12 @@ unsafe internal partial class ChecklistItem
     /// </summary>
     void ReadMenuItemFromXml(XmlNode ListDataNode)
     {
-        XmlNode n = null;
-        string s = null;
-
-        n = ListDataNode.FirstChild;
+        XmlNode n = ListDataNode.FirstChild;
         while (n != null)
         {
             if (n.Name == "ListText")
             {
-                s = Module1.Xml_LesString(n);
-                this.MenuItems.Add(s);
+                MenuItems.Add(Module1.Xml_LesString(n));
             }
             n = n.NextSibling;
         }
@@ -223,7 +216,7 @@ unsafe internal partial class ChecklistItem
                         else if (tn.Name == "ListData")
                             ReadMenuItemFromXml(tn);
                         else if (tn.Name == "Editable")
-                            Editable = (Module1.Xml_LesLong(tn) != 0 ? true : false);
+                            Editable = Module1.Xml_LesLong(tn) != 0;
                         tn = tn.NextSibling;
                     }
                 }
@@ -250,16 +243,12 @@ unsafe internal partial class ChecklistItem
     /// </summary>
     public void ReadAnswerFromXml(XmlElement AElem)
     {
-        XmlNode n = null;
-        string s = null;
-
-        n = AElem.FirstChild;
+        XmlNode n = AElem.FirstChild;
         while (n != null)
         {
             if (n.Name == "Value")
             {
-                s = Module1.Xml_LesString(n);
-                SetAnswerValue(s);
+                SetAnswerValue(Module1.Xml_LesString(n));
             }
             n = n.NextSibling;
         }
@@ -271,13 +260,10 @@ unsafe internal partial class ChecklistItem
     /// </summary>
     public void WriteAnswerToXml(XmlDocument doc, XmlElement AnswerListElem)
     {
-        XmlElement AElem;
-        string s = null;
-        AElem = null;
-        s = GetAnswerValue();
+        string s = GetAnswerValue();
         if (s != null)
         {
-            AElem = doc.CreateElement("Answer");
+            XmlElement AElem = doc.CreateElement("Answer");
             AnswerListElem.AppendChild(AElem);
             Module1.Xml_AddLong(doc, AElem, "QuestionID", QuestionId);
             Module1.Xml_AddString(doc, AElem, "Value", s);
@@ -294,8 +280,7 @@ unsafe internal class Checklist
     /// </summary>
     int GetQuestionIdFromAnswer(XmlElement AElem)
     {
-        XmlNode n = null;
-        n = AElem.FirstChild;
+        XmlNode n = AElem.FirstChild;
         while (n != null)
         {
             if (n.Name == "QuestionID")
@@ -364,17 +349,11 @@ unsafe internal class Checklist
     /// </summary>
     public string WriteAnswersToXml()
     {
-        XmlDocument doc;
         XmlNode n;
-        XmlElement AnswerListElem;
         string res = null;
-        doc = null;
-        AnswerListElem = null;
-        n = null;
-        res = null;
 
-        doc = new XmlDocument();
-        AnswerListElem = doc.CreateElement("AnswerList");
+        XmlDocument doc = new XmlDocument();
+        XmlElement AnswerListElem = doc.CreateElement("AnswerList");
         doc.AppendChild(AnswerListElem);
         Module1.Xml_AddString(doc, AnswerListElem, "Version", "1.0");
         foreach (ChecklistItem thisItem in Items)
@@ -400,15 +379,12 @@ unsafe internal class Checklist
     /// </summary>
     public short SaveToMelrefen(uint SjekklisteDba)
     {
-        short ret;
-        ChecklistItem thisItem = null;
-        ret = 0;
+        short ret = 0;
 
         if (Items != null && Items.Count > 0)
         {
-            foreach (ChecklistItem item in Items)
+            foreach (ChecklistItem thisItem in Items)
             {
-                thisItem = item;
                 ret = thisItem.SaveToMelrefen(SjekklisteDba);
                 if (ret != 0)
                 {
