@@ -1,10 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Data.Odbc;
 using System.IO;
-using System.Windows.Forms;
-using Config = Microsoft.Win32.Registry;
 using SCImpExpNET;
 
 namespace SCPartner
@@ -286,25 +283,22 @@ namespace SCPartner
         /// </summary>
         public int lesJobData(ordpunkt* op)
         {
-            MelrefenJobList pJobData = null;
-            int ret;
-            pJobData = new MelrefenJobList();
-            ret = pJobData.JobGetData(op);
+            MelrefenJobList pJobData = new MelrefenJobList();
+            int ret = pJobData.JobGetData(op);
             if (ret == 0)
             {
                 List<MelrefenOrdreMedarb> pDeltakere = pJobData.Deltakere;
-                // Both flags are kept as bytes and turned into bools at the call. HentSCPdata is
-                // set only for a positive scid, and OrderFirst only when the job has no own
-                // participant list.
-                byte HentSCPdata = (byte)(pJobData.scid > 0 ? 1 : 0);
-                byte OrderFirst = (byte)(pJobData.EgenDeltakerListe == false ? 1 : 0);
+                // HentSCPdata is set only for a positive scid, and OrderFirst only when the job
+                // has no own participant list.
+                bool HentSCPdata = pJobData.scid > 0;
+                bool OrderFirst = pJobData.EgenDeltakerListe == false;
                 // pDeltakere holds the same list object as pJobData.Deltakere, so anything added
                 // to it ends up in the job. hovedansnr is passed by ref and may be changed.
                 lesDeltakere(
                     pJobData.Addr,
                     0x4FAF,
-                    OrderFirst != 0,
-                    HentSCPdata != 0,
+                    OrderFirst,
+                    HentSCPdata,
                     ref pDeltakere,
                     ref pJobData.hovedansnr);
                 // The job is added only after its participants have been read.
@@ -353,8 +347,7 @@ namespace SCPartner
                     return -1;
                 }
             }
-            uint addr = odba;
-            Module1.lg(0, "", "Les ordredata. DBAddr = " + addr);
+            Module1.lg(0, "", "Les ordredata. DBAddr = " + odba);
             // The readers below take no address parameter, so ordredba must be set before they
             // run.
             ordredba = odba;
@@ -735,8 +728,7 @@ namespace SCPartner
             exportFreq = 10;
             importFreq = 10;
             selftestFreq = 900;
-            // Equals TimeSpan.TicksPerSecond, the 100-nanosecond ticks of DateTime.
-            ticksPerSec = 10000000;
+            ticksPerSec = (int)TimeSpan.TicksPerSecond;
         }
     }
     unsafe internal class SyncTime
