@@ -865,7 +865,7 @@ unsafe internal class KundeRenum : IDisposable
     public int CustomerChgNum(int nyttnr)
     {
         int ret;
-        bool FoundDup;
+        bool Lagret;
         int origKundenr;
         string s = null;
 
@@ -885,7 +885,7 @@ unsafe internal class KundeRenum : IDisposable
         }
         if (ret == 0)
         {
-            FoundDup = true;
+            Lagret = true;
             // The other system is searched by the number held before the change, which is why
             // origKundenr is saved first.
             cust.Open("CustomerIDExt = '" + origKundenr + "'", "");
@@ -895,16 +895,16 @@ unsafe internal class KundeRenum : IDisposable
             {
                 s = "Kunde: " + cust.CompanyLastname + ", " + logstr;
                 cust.ShowRecord = true;
-                FoundDup = false;
+                Lagret = false;
                 // Each failed set or save takes the next number and rewrites the record, until a
                 // save succeeds or a write fails.
-                while (ret == 0 && FoundDup == false)
+                while (ret == 0 && Lagret == false)
                 {
                     if (cust.SetCustomerIDExt(k->kundenr.ToString()) && cust.Save())
-                        FoundDup = true;
+                        Lagret = true;
                     else
-                        FoundDup = false;
-                    if (FoundDup == false)
+                        Lagret = false;
+                    if (Lagret == false)
                     {
                         LastKundenr = LastKundenr + 1;
                         if (nyttnr < 0)
@@ -918,7 +918,7 @@ unsafe internal class KundeRenum : IDisposable
                 }
             }
             cust.Close();
-            if (FoundDup == false)
+            if (Lagret == false)
             {
                 Module1.lg(3, "Feil ved lagring (duplikat...?)", s);
                 if (ret == 0)
@@ -1003,7 +1003,7 @@ unsafe internal class LeverRenum : IDisposable
     public int SupplierChgNum(int nyttnr)
     {
         int ret;
-        bool FoundDup;
+        bool Lagret;
         int origLevernr;
         string s = null;
 
@@ -1021,20 +1021,20 @@ unsafe internal class LeverRenum : IDisposable
         }
         if (ret == 0)
         {
-            FoundDup = true;
+            Lagret = true;
             supp.Open("SupplierIDExt = '" + origLevernr + "'", "");
             if (supp.Count > 0)
             {
                 s = "Leverandør: " + supp.SupplierDescription + ", " + logstr;
                 supp.ShowRecord = true;
-                FoundDup = false;
-                while (ret == 0 && FoundDup == false)
+                Lagret = false;
+                while (ret == 0 && Lagret == false)
                 {
                     if (supp.SetSupplierIDExt(l->levernr.ToString()) && supp.Save())
-                        FoundDup = true;
+                        Lagret = true;
                     else
-                        FoundDup = false;
-                    if (FoundDup == false && nyttnr < 0)
+                        Lagret = false;
+                    if (Lagret == false && nyttnr < 0)
                     {
                         LastLevernr = LastLevernr + 1;
                         if (nyttnr < 0)
@@ -1048,7 +1048,7 @@ unsafe internal class LeverRenum : IDisposable
                 }
             }
             supp.Close();
-            if (FoundDup == false)
+            if (Lagret == false)
             {
                 Module1.lg(3, "Feil ved lagring (duplikat...?)", s);
                 if (ret == 0)
